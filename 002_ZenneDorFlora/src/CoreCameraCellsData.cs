@@ -89,18 +89,18 @@ namespace ZenneDor.Flora
                     // Uses the squared distance so it can be compared against MaxDistanceSqr
                     // without a square root. The same value is stored for sorting and rendering.
                     float distanceToCamera = (cellData.CellCentres[x, z] - camPositionSpace).sqrMagnitude;
-                    if (distanceToCamera < pwTerrainData.MaxDistanceSqr)
+                    if (distanceToCamera < pwTerrainData.MAXDrawDistSqr)
                     {
                         // Centres are terrain-local, so the terrain position is added back before
                         // testing against the world-space frustum planes.
                         if (FrustumSphereTest(cFPlanes, cellData.CellCentres[x, z] + pwTerrainData.Position, cellData.Radius)) //culling
                         {
                             cellData.ActiveCellsDataCounter += 1;
-                            cellData.ActiveCellsData[cellData.ActiveCellsDataCounter].CellIndex = index2Dto1D;
+                            cellData.ActiveCellsData[cellData.ActiveCellsDataCounter].Index = index2Dto1D;
                             // Every cell is written on every path, so bits left over from the
                             // previous frame never survive.
                             cellData.ActiveCellsBool.Set(index2Dto1D, true);
-                            cellData.ActiveCellsData[cellData.ActiveCellsDataCounter].DistanceToCamera = distanceToCamera;
+                            cellData.ActiveCellsData[cellData.ActiveCellsDataCounter].DistSqr = distanceToCamera;
                         }
                         else
                         {
@@ -140,8 +140,8 @@ namespace ZenneDor.Flora
         }
         public void BuildCameraCells(ref CoreCameraCellData cellData, ref CoreFloraTerrainData pwTerrainData)
         {
-            float heighMapScaleX = pwTerrainData.Size.x / pwTerrainData.Resolution;
-            float heighMapScaleZ = pwTerrainData.Size.z / pwTerrainData.Resolution;
+            float heighMapScaleX = pwTerrainData.Size.x / pwTerrainData.HeightmapResolution;
+            float heighMapScaleZ = pwTerrainData.Size.z / pwTerrainData.HeightmapResolution;
 
             for (int z = 0; z < cellData.Count; z++)
             {

@@ -148,8 +148,8 @@ namespace ZenneDor.Flora
 			float rowFrac = fz - rowLo;
 			float sampleZ = BilinearSample(
 				ref heights, rowFrac, columnFraction, rowLo, column);
-			Vector3 tangent = new Vector3(0.001f * m_localCameraCells.ANBJOGFFAKB, (sampleX - centerHeight) * scaleY, 0f);
-			Vector3 bitangent = new Vector3(0f, (sampleZ - centerHeight) * scaleY, 0.001f * m_localCameraCells.ANBJOGFFAKB);
+			Vector3 tangent = new Vector3(0.001f * m_localCameraCells.Size, (sampleX - centerHeight) * scaleY, 0f);
+			Vector3 bitangent = new Vector3(0f, (sampleZ - centerHeight) * scaleY, 0.001f * m_localCameraCells.Size);
 
 			return Vector3.Cross(bitangent, tangent);
 		}
@@ -187,8 +187,8 @@ namespace ZenneDor.Flora
 			float rowFrac = fz - rowLo;
 			float sampleZ = BilinearSample(
 				ref alphaMap, rowFrac, columnFraction, rowLo, column, layerIndex);
-			Vector3 tangent = new Vector3(0.001f * m_localCameraCells.ANBJOGFFAKB, (sampleX - centerValue) * scaleX, 0f);
-			Vector3 bitangent = new Vector3(0f, (sampleZ - centerValue) * scaleY, 0.001f * m_localCameraCells.ANBJOGFFAKB);
+			Vector3 tangent = new Vector3(0.001f * m_localCameraCells.Size, (sampleX - centerValue) * scaleX, 0f);
+			Vector3 bitangent = new Vector3(0f, (sampleZ - centerValue) * scaleY, 0.001f * m_localCameraCells.Size);
 
 			return Vector3.Cross(bitangent, tangent);
 		}
@@ -208,17 +208,17 @@ namespace ZenneDor.Flora
 				m_CoreCameraCellsObjectData.InitCells(
 					ref m_localCameraCells,
 					ref data,
-					m_terrainTileData.APIKJIINAAB.EPKNNPPAMHK * DetailSettings.KGCIPMGPFNF);
+					m_terrainTileData.CameraCellData.Count * DetailSettings.SubCellDivision);
 
 				m_CoreCameraCellsObjectData.BuildCameraCells(ref m_localCameraCells, ref data);
 
 				// Must be built with the same cell count and subdivision factor that were passed
 				// to InitCells, so camera-grid indices map onto this local grid.
 				m_camToGpuIndexTable = BuildIndexTable(
-					m_terrainTileData.APIKJIINAAB.EPKNNPPAMHK,
-					DetailSettings.KGCIPMGPFNF);
+					m_terrainTileData.CameraCellData.Count,
+					DetailSettings.SubCellDivision);
 
-				m_localCameraCells.PLCHDGMHBGI = true;
+				m_localCameraCells.IsReady = true;
 				return true;
 			}
 			else
@@ -242,8 +242,8 @@ namespace ZenneDor.Flora
 		{
 			// Index of the last instance written. It stays -1 when every grid point is rejected.
 			int curOut = -1;
-			Vector3 terrainPos = m_terrainTileData.NAEOEGPGKPK.PEIGOPKNCIA;
-			int seed = m_detailScriptableObject.DCHLJCMKFHF + layerIndex + cellIndex;
+			Vector3 terrainPos = m_terrainTileData.CoreFloraTerrainData.Position;
+			int seed = m_detailScriptableObject.RandomSeed + layerIndex + cellIndex;
 			m_randomState = UnityEngine.Random.state;
 			UnityEngine.Random.InitState(seed);
 			{
@@ -266,30 +266,30 @@ namespace ZenneDor.Flora
 				if (m_detailScriptableObject.SourceDataType == CoreCommonFloraData.SourceDataType.Splat ||
 					m_detailScriptableObject.SourceDataType == CoreCommonFloraData.SourceDataType.Detail)
 				{
-					wsX = m_terrainTileData.NAEOEGPGKPK.ANBJOGFFAKB.x;
-					wsY = m_terrainTileData.NAEOEGPGKPK.ANBJOGFFAKB.y;
-					wsZ = m_terrainTileData.NAEOEGPGKPK.ANBJOGFFAKB.z;
+					wsX = m_terrainTileData.CoreFloraTerrainData.Size.x;
+					wsY = m_terrainTileData.CoreFloraTerrainData.Size.y;
+					wsZ = m_terrainTileData.CoreFloraTerrainData.Size.z;
 					// Converts world units to normalized terrain coordinates. xStart and zStart
 					// are the cell origin and xDelta and zDelta the cell width, all in the 0..1
 					// range.
 					xCount = 1.0f / wsX;
 					zCount = 1.0f / wsZ;
-					xStart = (cellIndex % cameraCells.EPKNNPPAMHK) * cameraCells.ANBJOGFFAKB * xCount;
-					xDelta = cameraCells.ANBJOGFFAKB * xCount;
-					zStart = (cellIndex / cameraCells.EPKNNPPAMHK) * cameraCells.ANBJOGFFAKB * zCount;
-					zDelta = cameraCells.ANBJOGFFAKB * zCount;
+					xStart = (cellIndex % cameraCells.Count) * cameraCells.Size * xCount;
+					xDelta = cameraCells.Size * xCount;
+					zStart = (cellIndex / cameraCells.Count) * cameraCells.Size * zCount;
+					zDelta = cameraCells.Size * zCount;
 
 					// World size of one height-map step. cellX and cellZ are the first height
 					// sample of the cell, and sizeX and sizeZ the number of samples it spans,
 					// rounded up.
-					nSamplesX = wsX / (m_terrainTileData.NAEOEGPGKPK.CNBNNNHIMCA - 1);
-					nSamplesZ = wsZ / (m_terrainTileData.NAEOEGPGKPK.CNBNNNHIMCA - 1);
-					cellX = (int)((cellIndex % cameraCells.EPKNNPPAMHK) * cameraCells.ANBJOGFFAKB / nSamplesX);
-					sizeX = (int)Mathf.Ceil((cameraCells.ANBJOGFFAKB) / nSamplesX);
-					cellZ = (int)((cellIndex / cameraCells.EPKNNPPAMHK) * cameraCells.ANBJOGFFAKB / nSamplesZ);
-					sizeZ = (int)Mathf.Ceil((cameraCells.ANBJOGFFAKB) / nSamplesZ);
-					alphaMapSource = m_detailScriptableObject.ILEEJGCBMCA;
-					terrainData = m_terrainTileData.NAEOEGPGKPK;
+					nSamplesX = wsX / (m_terrainTileData.CoreFloraTerrainData.HeightmapResolution - 1);
+					nSamplesZ = wsZ / (m_terrainTileData.CoreFloraTerrainData.HeightmapResolution - 1);
+					cellX = (int)((cellIndex % cameraCells.Count) * cameraCells.Size / nSamplesX);
+					sizeX = (int)Mathf.Ceil((cameraCells.Size) / nSamplesX);
+					cellZ = (int)((cellIndex / cameraCells.Count) * cameraCells.Size / nSamplesZ);
+					sizeZ = (int)Mathf.Ceil((cameraCells.Size) / nSamplesZ);
+					alphaMapSource = m_detailScriptableObject.SourceDataType;
+					terrainData = m_terrainTileData.CoreFloraTerrainData;
 					ref var alphaMap = ref GetAlpha(ref terrainData, alphaMapSource);
 
 					// Grid spacing in cell units. With m_density 10 the candidates start at 0, 0.1
@@ -303,7 +303,7 @@ namespace ZenneDor.Flora
 								// Jitter is at most GPCOONEHLMA half-spacings. The clamp keeps gx
 								// and gz strictly inside (0,1), so the sampling below never leaves
 								// the cell.
-								var randomOffset = m_detailScriptableObject.GPCOONEHLMA * randomDistX * 0.5f * UnityEngine.Random.insideUnitCircle;
+								var randomOffset = m_detailScriptableObject.MaxJitter * randomDistX * 0.5f * UnityEngine.Random.insideUnitCircle;
 								var gx = Mathf.Clamp(X * randomDistX + randomOffset.x, 1e-05f, 0.99999f);
 								var gz = Mathf.Clamp(Y * randomDistX + randomOffset.y, 1e-05f, 0.99999f);
 								float Noise = 1.0f;
@@ -327,11 +327,11 @@ namespace ZenneDor.Flora
 								// soon as it drops under ELINLBNHMPC. Changing their order changes
 								// which later random draws happen, and so the whole scatter of the
 								// cell.
-								var pDensity = m_detailScriptableObject.PDOLILAKKLN.Evaluate(Noise);
-								var rndDensity = UnityEngine.Random.Range(m_detailScriptableObject.DPEPGCLMGHK, m_detailScriptableObject.FGOKCMOELPC);
+								var pDensity = m_detailScriptableObject.ScaleByAlpha.Evaluate(Noise);
+								var rndDensity = UnityEngine.Random.Range(m_detailScriptableObject.ScaleRangeMin, m_detailScriptableObject.ScaleRangeMax);
 								var density = Mathf.Max(pDensity * rndDensity, 0.0f);
 
-								if (density < m_detailScriptableObject.ELINLBNHMPC)
+								if (density < m_detailScriptableObject.AlphaThreshold)
 									continue;
 
 								int x = (int)(gx * sizeX);
@@ -341,22 +341,22 @@ namespace ZenneDor.Flora
 								var uz = (gz * sizeZ) - z;
 								z += cellZ;
 								var pNoise = 0.0f;
-								if (m_detailScriptableObject.MBIOMDJGPJI)
+								if (m_detailScriptableObject.UseNoise)
 								{
-									var nx = (x + ux) * nSamplesX * m_detailScriptableObject.NEHFEJFKPJM;
-									var nz = (z + uz) * nSamplesZ * m_detailScriptableObject.NEHFEJFKPJM;
+									var nx = (x + ux) * nSamplesX * m_detailScriptableObject.NoiseScale;
+									var nz = (z + uz) * nSamplesZ * m_detailScriptableObject.NoiseScale;
 									pNoise = Mathf.PerlinNoise(nx, nz);
 
-									var cPDensity = Mathf.Clamp01(pNoise * m_detailScriptableObject.ANJPBLALGIJ + m_detailScriptableObject.CLKIOMJNBAH);
+									var cPDensity = Mathf.Clamp01(pNoise * m_detailScriptableObject.NoiseMaskContrast + m_detailScriptableObject.NoiseMaskOffset);
 
-									if (m_detailScriptableObject.FIENHIPENOF)
+									if (m_detailScriptableObject.InvertNoise)
 									{
 										cPDensity = 1.0f - cPDensity;
 									}
 
 									density *= cPDensity;
 
-									if (density < m_detailScriptableObject.ELINLBNHMPC)
+									if (density < m_detailScriptableObject.AlphaThreshold)
 										continue;
 								}
 
@@ -365,12 +365,12 @@ namespace ZenneDor.Flora
 								// by wsY only when building posLocal.
 								var height = BilinearSample(ref terrainData.Height, uz, ux, z, x);
 
-								if (m_detailScriptableObject.CBEDPONDEMC)
+								if (m_detailScriptableObject.UseHeight)
 								{
-									var cHeight = m_detailScriptableObject.LFNOJJCPBAK.Evaluate(height);
+									var cHeight = m_detailScriptableObject.ScaleByHeight.Evaluate(height);
 									density *= cHeight;
 
-									if (density < m_detailScriptableObject.ELINLBNHMPC)
+									if (density < m_detailScriptableObject.AlphaThreshold)
 										continue;
 								}
 
@@ -394,26 +394,26 @@ namespace ZenneDor.Flora
 									wsZ,
 									ref terrainData.Height);
 
-								if (m_detailScriptableObject.MDBFGCPENBJ)
+								if (m_detailScriptableObject.UseSlope)
 								{
-									var cHeight = m_detailScriptableObject.LGGHEMBMBGN.Evaluate(Vector3.Dot(tangentVec.normalized, Vector3.up));
+									var cHeight = m_detailScriptableObject.ScaleBySlope.Evaluate(Vector3.Dot(tangentVec.normalized, Vector3.up));
 									density *= cHeight;
 
-									if (density < m_detailScriptableObject.ELINLBNHMPC)
+									if (density < m_detailScriptableObject.AlphaThreshold)
 										continue;
 								}
 
 								Vector3 posLocal = new Vector3(
-										(gx * cameraCells.ANBJOGFFAKB) + cellX * nSamplesX,
+										(gx * cameraCells.Size) + cellX * nSamplesX,
 										height * wsY,
-										(gz * cameraCells.ANBJOGFFAKB) + cellZ * nSamplesZ);
+										(gz * cameraCells.Size) + cellZ * nSamplesZ);
 								Quaternion rotation;
 								Vector3 createAt = posLocal + terrainPos;
-								if (m_detailScriptableObject.BGOOFOHMIKF)
+								if (m_detailScriptableObject.UseAdvancedRotations)
 								{
 									Vector3 slopeDirection = Vector3.down;
 
-									switch (m_detailScriptableObject.CCNCDECJICP)
+									switch (m_detailScriptableObject.SlopeType)
 									{
 										case SlopeType.Splat:
 											{
@@ -436,13 +436,13 @@ namespace ZenneDor.Flora
 
 												// get the normalized projection onto the XZ axis
 												var scaledNormal = slopeNormal * (1.0f / (0.001f *
-																						   cameraCells.ANBJOGFFAKB));
+																						   cameraCells.Size));
 												slopeDirection = Vector3.down - Vector3.Dot(Vector3.down, scaledNormal) * scaledNormal;
 												break;
 											}
 										case SlopeType.Noise:
 											{
-												if (m_detailScriptableObject.MBIOMDJGPJI)
+												if (m_detailScriptableObject.UseNoise)
 												{
 													var slopeNormal = GetNoiseNormal(
 																					  nSamplesX,
@@ -455,20 +455,20 @@ namespace ZenneDor.Flora
 																					  wsX,
 																					  wsY);
 													var scaledNormal = slopeNormal * (1.0f / (0.001f *
-																							   cameraCells.ANBJOGFFAKB));
+																							   cameraCells.Size));
 													slopeDirection = Vector3.down - Vector3.Dot(Vector3.down, scaledNormal) * scaledNormal;
 												}
 												else
 												{
 													var scaledNormal = tangentVec * (1.0f / (0.001f *
-																							  cameraCells.ANBJOGFFAKB));
+																							  cameraCells.Size));
 													slopeDirection = Vector3.down - Vector3.Dot(Vector3.down, scaledNormal) * scaledNormal;
 												}
 												break;
 											}
 										default:
 											{
-												var scaledNormal = tangentVec * (1.0f / (0.001f * cameraCells.ANBJOGFFAKB));
+												var scaledNormal = tangentVec * (1.0f / (0.001f * cameraCells.Size));
 												slopeDirection = Vector3.down - Vector3.Dot(Vector3.down, scaledNormal) * scaledNormal;
 												break;
 											}
@@ -480,25 +480,25 @@ namespace ZenneDor.Flora
 									rotation = Quaternion.FromToRotation(Vector3.up,
 										Vector3.Slerp(tangentVec,
 											Vector3.up,
-											m_detailScriptableObject.GOJJAABLLME));
+											m_detailScriptableObject.AlignToUp));
 
 									rotation *= Quaternion.LookRotation(
 										Vector3.Slerp(Vector3.forward, // emulate speed tree billboarding
 											new Vector3(slopeDirection.x, 0.0f, slopeDirection.z),
-											m_detailScriptableObject.KNHOAGDEIIM),
+											m_detailScriptableObject.AlignForwardToSlope),
 										Vector3.up);
 
 									// A random yaw in ±180° scaled by KBBFNNKGDAF, plus the fixed
 									// offset EEOKPIPKEAB.
-									rotation *= Quaternion.Euler(0, UnityEngine.Random.Range(-180.0f, 180.0f) * m_detailScriptableObject.KBBFNNKGDAF + m_detailScriptableObject.EEOKPIPKEAB, 0);
+									rotation *= Quaternion.Euler(0, UnityEngine.Random.Range(-180.0f, 180.0f) * m_detailScriptableObject.RandomRotationRange + m_detailScriptableObject.ForwardAngleBias, 0);
 								}
 								else
 								{
 									rotation = Quaternion.FromToRotation(Vector3.up, tangentVec) *
 											   Quaternion.Euler(0,
 																UnityEngine.Random.Range(-180.0f, 180.0f) *
-																m_detailScriptableObject.KBBFNNKGDAF +
-																m_detailScriptableObject.EEOKPIPKEAB, 0);
+																m_detailScriptableObject.RandomRotationRange +
+																m_detailScriptableObject.ForwardAngleBias, 0);
 
 								}
 
@@ -513,42 +513,42 @@ namespace ZenneDor.Flora
 								// density divided by the random factor, plus noise within
 								// ±KGELNMLGJDP.
 								m_cpuTempTRS[curOut].WorldToObject = m_cpuTempTRS[curOut].Obj2World.inverse;
-								m_cpuTempTRS[curOut].Obj2World.m30 = Mathf.Clamp01(m_detailScriptableObject.BPKFNADAIDI.Evaluate(density * (1.0f / rndDensity)) +
-									UnityEngine.Random.Range(-m_detailScriptableObject.KGELNMLGJDP,
-										m_detailScriptableObject.KGELNMLGJDP));
+								m_cpuTempTRS[curOut].Obj2World.m30 = Mathf.Clamp01(m_detailScriptableObject.ColorTransition.Evaluate(density * (1.0f / rndDensity)) +
+									UnityEngine.Random.Range(-m_detailScriptableObject.ColorRandomization,
+										m_detailScriptableObject.ColorRandomization));
 								// debugging line
-								if (Application.isPlaying && Application.isEditor && cameraCells.EPKNNPPAMHK != 0)
+								if (Application.isPlaying && Application.isEditor && cameraCells.Count != 0)
 								{
-									if (m_detailScriptableObject.IOBMICKMJEM)
+									if (m_detailScriptableObject.DrawCPUSpawnLocations)
 										Debug.DrawRay(createAt,
 											tangentVec.normalized * density,
-											m_detailScriptableObject.DPAOEGAMDBM,
+											m_detailScriptableObject.DebugColor,
 											10.0f);
 								}
 							}
 						}
 						// Writes back the copy whose Height array was passed by ref above.
-						m_terrainTileData.NAEOEGPGKPK = terrainData;
+						m_terrainTileData.CoreFloraTerrainData = terrainData;
 					}
 				}
 			}
 			if (curOut > -1)
 			{
 				// Count and the instance slot of every submesh's args (offset 1 in each 5-uint
-				// block) take curOut, the index of the last written instance.
-				m_gpuCells[poolIndex].Count = curOut;
+				// block) take curOut + 1, the number of written instances.
+				m_gpuCells[poolIndex].Count = curOut + 1;
 				for (int j = 0; j < m_mat.Length; j++)
 				{
-					m_indirectArgs[1 + (j * 5)] = (uint)curOut;
+					m_indirectArgs[1 + (j * 5)] = (uint)(curOut + 1);
 				}
 
-				int curCellX = cellIndex % cameraCells.EPKNNPPAMHK;
-				int curCellY = cellIndex / cameraCells.EPKNNPPAMHK;
+				int curCellX = cellIndex % cameraCells.Count;
+				int curCellY = cellIndex / cameraCells.Count;
 				// The bounds centre comes from the cell centre plus the terrain origin. The size
 				// set in InitPoolData is kept.
-				m_gpuCells[poolIndex].Bounds.center = cameraCells.JAEGCOALJCE[curCellX, curCellY] + terrainPos;
+				m_gpuCells[poolIndex].Bounds.center = cameraCells.CellCentres[curCellX, curCellY] + terrainPos;
 				m_gpuCells[poolIndex].ArgsComputeBuffer.SetData(m_indirectArgs);
-				m_gpuCells[poolIndex].DetailComputeBuffer.SetData(m_cpuTempTRS, 0, 0, curOut);
+				m_gpuCells[poolIndex].DetailComputeBuffer.SetData(m_cpuTempTRS, 0, 0, curOut + 1);
 				m_gpuCells[poolIndex].MaterialProperties.SetBuffer("detailBuffer", m_gpuCells[poolIndex].DetailComputeBuffer);
 			}
 			else
@@ -578,11 +578,11 @@ namespace ZenneDor.Flora
 			{
 				for (int i = 0; i < activeCellsLength + 1; i++)
 				{
-					if (m_gpuCells[m_cellToPoolIndex[activeCellsData[i].NPDEBPGNKDD]].Index != activeCellsData[i].NPDEBPGNKDD ||
-						m_gpuCells[m_cellToPoolIndex[activeCellsData[i].NPDEBPGNKDD]].Count == -1)
+					if (m_gpuCells[m_cellToPoolIndex[activeCellsData[i].Index]].Index != activeCellsData[i].Index ||
+						m_gpuCells[m_cellToPoolIndex[activeCellsData[i].Index]].Count == -1)
 						continue;
 
-					var idx = m_cellToPoolIndex[activeCellsData[i].NPDEBPGNKDD];
+					var idx = m_cellToPoolIndex[activeCellsData[i].Index];
 
 					Gizmos.DrawWireCube(m_gpuCells[idx].Bounds.center, m_gpuCells[idx].Bounds.size);
 				}
@@ -599,15 +599,15 @@ namespace ZenneDor.Flora
 							// for cells nearer than m_maxZprimeDistSqr, and never casts shadows.
 							for (int i = 0; i < activeCellsLength + 1; i++)
 							{
-								if (m_gpuCells[m_cellToPoolIndex[activeCellsData[i].NPDEBPGNKDD]].Index != activeCellsData[i].NPDEBPGNKDD ||
-									m_gpuCells[m_cellToPoolIndex[activeCellsData[i].NPDEBPGNKDD]].Count == -1)
+								if (m_gpuCells[m_cellToPoolIndex[activeCellsData[i].Index]].Index != activeCellsData[i].Index ||
+									m_gpuCells[m_cellToPoolIndex[activeCellsData[i].Index]].Count == -1)
 									continue;
 
-								var idx = m_cellToPoolIndex[activeCellsData[i].NPDEBPGNKDD];
+								var idx = m_cellToPoolIndex[activeCellsData[i].Index];
 								if (activeCellsData[i].DistSqr < m_maxZprimeDistSqr)
 								{
 									Graphics.DrawMeshInstancedIndirect(
-										DetailSettings.BAKOHKGIFEI,
+										DetailSettings.Mesh,
 										j,
 										m_zPrimeMat[j],
 										m_gpuCells[idx].Bounds,
@@ -621,21 +621,21 @@ namespace ZenneDor.Flora
 
 						for (int i = 0; i < activeCellsLength + 1; i++)
 						{
-							if (m_gpuCells[m_cellToPoolIndex[activeCellsData[i].NPDEBPGNKDD]].Index != activeCellsData[i].NPDEBPGNKDD ||
-								m_gpuCells[m_cellToPoolIndex[activeCellsData[i].NPDEBPGNKDD]].Count == -1)
+							if (m_gpuCells[m_cellToPoolIndex[activeCellsData[i].Index]].Index != activeCellsData[i].Index ||
+								m_gpuCells[m_cellToPoolIndex[activeCellsData[i].Index]].Count == -1)
 								continue;
 
-							var idx = m_cellToPoolIndex[activeCellsData[i].NPDEBPGNKDD];
+							var idx = m_cellToPoolIndex[activeCellsData[i].Index];
 
 							Graphics.DrawMeshInstancedIndirect(
-								DetailSettings.BAKOHKGIFEI,
+								DetailSettings.Mesh,
 								j,
 								m_mat[j],
 								m_gpuCells[idx].Bounds,
 								m_gpuCells[idx].ArgsBuffer,
 								j * 5 * 4,
 								m_gpuCells[idx].MaterialProperties,
-								DetailSettings.PMNOKPIMPCJ);
+								DetailSettings.ShadowMode);
 						}
 					}
 				}
@@ -668,24 +668,24 @@ namespace ZenneDor.Flora
 				return false;
 			}
 
-			float c_riverSqr = DetailSettings.HNLHBIDHOLE * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
-			float c_seaInnerBounds = DetailSettings.HNGBPPBHBHB * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
-			float c_seaOuterBounds = DetailSettings.GMMBNMEALJH * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
+			float c_riverSqr = DetailSettings.InDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
+			float c_seaInnerBounds = DetailSettings.OutDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
+			float c_seaOuterBounds = DetailSettings.ZprimeMaxDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
 
 			if (m_gpuCells == null)
 			{
-				if (cameraCells.PLCHDGMHBGI)
+				if (cameraCells.IsReady)
 				{
 					// The pool size estimates how many cells fit in the ring between the inner
 					// bound ± the cell radius, doubled and capped by the grid size. With an inner
 					// bound of 50, radius 10 and cell size 10: (π·60² − π·40²)/100 ≈ 62.8 → 63, ×2
 					// = 126, capped by e.g. 16² = 256 → 126 slots.
-					var outerRadius = c_seaInnerBounds + cameraCells.EPNIEGPOHMP;
-					var innerRadius = Mathf.Max(c_seaInnerBounds - cameraCells.EPNIEGPOHMP, 0f);
+					var outerRadius = c_seaInnerBounds + cameraCells.Radius;
+					var innerRadius = Mathf.Max(c_seaInnerBounds - cameraCells.Radius, 0f);
 					var outerArea = outerRadius * outerRadius * Mathf.PI;
 					var innerArea = innerRadius * innerRadius * Mathf.PI;
-					var cellsNeeded = (int)Mathf.Ceil((outerArea - innerArea) / (cameraCells.ANBJOGFFAKB * cameraCells.ANBJOGFFAKB));
-					var limit = Mathf.Max(cameraCells.EPKNNPPAMHK * cameraCells.EPKNNPPAMHK, 4);
+					var cellsNeeded = (int)Mathf.Ceil((outerArea - innerArea) / (cameraCells.Size * cameraCells.Size));
+					var limit = Mathf.Max(cameraCells.Count * cameraCells.Count, 4);
 					var multiplier = 2;
 					int maxCells = Mathf.Min(cellsNeeded * multiplier, limit);
 					m_gpuCells = new GPUCellData[maxCells];
@@ -706,21 +706,21 @@ namespace ZenneDor.Flora
 			// The grid resolution per side scales with cell size relative to 100 units and is at
 			// least 2. For example 20 × 1 × (50/100) = 10, which gives 100 candidates, and
 			// m_cpuTempTRS and each DetailBuffer are sized to that worst case.
-			m_density = Math.Max((int)(m_detailScriptableObject.HECHBIMNGHF * FloraGlobals.Settings.ObjectGlobalDensityModifier * (cameraCells.ANBJOGFFAKB / 100f)), 2);
+			m_density = Math.Max((int)(m_detailScriptableObject.Density * FloraGlobals.Settings.ObjectGlobalDensityModifier * (cameraCells.Size / 100f)), 2);
 			m_poolCounter = -1;
-			m_cellToPoolIndex = new int[cameraCells.EPKNNPPAMHK * cameraCells.EPKNNPPAMHK];
+			m_cellToPoolIndex = new int[cameraCells.Count * cameraCells.Count];
 			m_cpuTempTRS = new CPUTempTRS[m_density * m_density];
 			// 5 uints per submesh: index count, instance count, start index, base vertex, start
 			// instance. The start instance slot is left at 0 from allocation.
-			m_indirectArgs = new uint[5 * DetailSettings.GKOIHPDENNP.Length];
+			m_indirectArgs = new uint[5 * DetailSettings.Mat.Length];
 			int i;
 			// indirect args
-			for (i = 0; i < DetailSettings.GKOIHPDENNP.Length; i++)
+			for (i = 0; i < DetailSettings.Mat.Length; i++)
 			{
-				m_indirectArgs[i * 5] = DetailSettings.BAKOHKGIFEI.GetIndexCount(i);
+				m_indirectArgs[i * 5] = DetailSettings.Mesh.GetIndexCount(i);
 				m_indirectArgs[(i * 5) + 1] = 0;
-				m_indirectArgs[(i * 5) + 2] = DetailSettings.BAKOHKGIFEI.GetIndexStart(i);
-				m_indirectArgs[(i * 5) + 3] = DetailSettings.BAKOHKGIFEI.GetBaseVertex(i);
+				m_indirectArgs[(i * 5) + 2] = DetailSettings.Mesh.GetIndexStart(i);
+				m_indirectArgs[(i * 5) + 3] = DetailSettings.Mesh.GetBaseVertex(i);
 			}
 
 			// set matrices to identical
@@ -742,16 +742,16 @@ namespace ZenneDor.Flora
 				m_gpuCells[i].CellIndex = -1;
 				// 128 bytes matches sizeof(CPUTempTRS), two 4x4 float matrices.
 				m_gpuCells[i].DetailComputeBuffer = new ComputeBuffer(m_density * m_density, 128);
-				m_gpuCells[i].ArgsComputeBuffer = new ComputeBuffer(DetailSettings.GKOIHPDENNP.Length,
+				m_gpuCells[i].ArgsComputeBuffer = new ComputeBuffer(DetailSettings.Mat.Length,
 				m_indirectArgs.Length * 4, ComputeBufferType.IndirectArguments);
-				m_gpuCells[i].CellBounds = new Bounds(Vector3.zero, Vector3.one * cameraCells.ANBJOGFFAKB);
+				m_gpuCells[i].CellBounds = new Bounds(Vector3.zero, Vector3.one * cameraCells.Size);
 				m_gpuCells[i].MaterialProperties = new MaterialPropertyBlock();
 			}
 
-			m_mat = new Material[m_detailScriptableObject.GKOIHPDENNP.Length];
-			for (i = 0; i < m_detailScriptableObject.GKOIHPDENNP.Length; i++)
+			m_mat = new Material[m_detailScriptableObject.Mat.Length];
+			for (i = 0; i < m_detailScriptableObject.Mat.Length; i++)
 			{
-				if (m_detailScriptableObject.GKOIHPDENNP[i] == null)
+				if (m_detailScriptableObject.Mat[i] == null)
 				{
 					Debug.Log(string.Concat("Flora: ",
 					m_detailScriptableObject.name,
@@ -759,52 +759,52 @@ namespace ZenneDor.Flora
 					continue;
 				}
 				//Copy
-				m_mat[i] = new Material(m_detailScriptableObject.GKOIHPDENNP[i]);
-				m_mat[i].shader = m_detailScriptableObject.GKOIHPDENNP[i].shader;
+				m_mat[i] = new Material(m_detailScriptableObject.Mat[i]);
+				m_mat[i].shader = m_detailScriptableObject.Mat[i].shader;
 				// The colours are uploaded with RGB doubled and alpha unchanged.
 				m_mat[i].SetColor("_ColorA", new Color(
-						DetailSettings.ILDBLEHDBAP.r * 2.0f,
-						m_detailScriptableObject.ILDBLEHDBAP.g * 2.0f,
-						m_detailScriptableObject.ILDBLEHDBAP.b * 2.0f,
-						m_detailScriptableObject.ILDBLEHDBAP.a));
+						DetailSettings.ColorA.r * 2.0f,
+						m_detailScriptableObject.ColorA.g * 2.0f,
+						m_detailScriptableObject.ColorA.b * 2.0f,
+						m_detailScriptableObject.ColorA.a));
 				m_mat[i].SetColor("_ColorB", new Color(
-						DetailSettings.MFFNAELOMGM.r * 2.0f,
-						m_detailScriptableObject.MFFNAELOMGM.g * 2.0f,
-						m_detailScriptableObject.MFFNAELOMGM.b * 2.0f,
-						m_detailScriptableObject.MFFNAELOMGM.a));
+						DetailSettings.ColorB.r * 2.0f,
+						m_detailScriptableObject.ColorB.g * 2.0f,
+						m_detailScriptableObject.ColorB.b * 2.0f,
+						m_detailScriptableObject.ColorB.a));
 				m_mat[i].SetVector("_detailBehaviorData", new Vector4(
 						c_seaInnerBounds,
-						m_detailScriptableObject.ICGDKBEKFAF,
+						m_detailScriptableObject.OutFadeDistance,
 						c_riverSqr,
-						m_detailScriptableObject.HNJEEDMFFDF));
-				m_mat[i].renderQueue = m_detailScriptableObject.GKOIHPDENNP[i].renderQueue + m_detailScriptableObject.OCCHEAKDLGG;
+						m_detailScriptableObject.InFadeDistance));
+				m_mat[i].renderQueue = m_detailScriptableObject.Mat[i].renderQueue + m_detailScriptableObject.DrawBias;
 			}
-			if (m_detailScriptableObject.Zprime && m_detailScriptableObject.CLHGCIIMIGK != null)
+			if (m_detailScriptableObject.Zprime && m_detailScriptableObject.ZprimeShader != null)
 			{
-				m_zPrimeMat = new Material[m_detailScriptableObject.GKOIHPDENNP.Length];
-				for (i = 0; i < m_detailScriptableObject.GKOIHPDENNP.Length; i++)
+				m_zPrimeMat = new Material[m_detailScriptableObject.Mat.Length];
+				for (i = 0; i < m_detailScriptableObject.Mat.Length; i++)
 				{
-					if (m_detailScriptableObject.GKOIHPDENNP[i] != null)
+					if (m_detailScriptableObject.Mat[i] != null)
 					{
 						//Copy
-						m_zPrimeMat[i] = new Material(m_detailScriptableObject.GKOIHPDENNP[i]);
+						m_zPrimeMat[i] = new Material(m_detailScriptableObject.Mat[i]);
 						m_zPrimeMat[i].shader = DetailSettings.ZprimeShader;
 						m_zPrimeMat[i].SetColor("_ColorA", new Color(
-								DetailSettings.ILDBLEHDBAP.r * 2.0f,
-								m_detailScriptableObject.ILDBLEHDBAP.g * 2.0f,
-								m_detailScriptableObject.ILDBLEHDBAP.b * 2.0f,
-								m_detailScriptableObject.ILDBLEHDBAP.a));
+								DetailSettings.ColorA.r * 2.0f,
+								m_detailScriptableObject.ColorA.g * 2.0f,
+								m_detailScriptableObject.ColorA.b * 2.0f,
+								m_detailScriptableObject.ColorA.a));
 						m_zPrimeMat[i].SetColor("_ColorB", new Color(
-								DetailSettings.MFFNAELOMGM.r * 2.0f,
-								m_detailScriptableObject.MFFNAELOMGM.g * 2.0f,
-								m_detailScriptableObject.MFFNAELOMGM.b * 2.0f,
-								m_detailScriptableObject.MFFNAELOMGM.a));
+								DetailSettings.ColorB.r * 2.0f,
+								m_detailScriptableObject.ColorB.g * 2.0f,
+								m_detailScriptableObject.ColorB.b * 2.0f,
+								m_detailScriptableObject.ColorB.a));
 						m_zPrimeMat[i].SetVector("_detailBehaviorData", new Vector4(
 								c_seaInnerBounds,
-								m_detailScriptableObject.ICGDKBEKFAF,
+								m_detailScriptableObject.OutFadeDistance,
 								c_riverSqr,
-								m_detailScriptableObject.HNJEEDMFFDF));
-						m_zPrimeMat[i].renderQueue = m_zPrimeMat[i].renderQueue + m_detailScriptableObject.OCCHEAKDLGG + m_detailScriptableObject.ZprimeDrawBias;
+								m_detailScriptableObject.InFadeDistance));
+						m_zPrimeMat[i].renderQueue = m_zPrimeMat[i].renderQueue + m_detailScriptableObject.DrawBias + m_detailScriptableObject.ZprimeDrawBias;
 					}
 				}
 			}
@@ -817,29 +817,29 @@ namespace ZenneDor.Flora
 
 			// A black debug colour is replaced by a random normalized one and written back to the
 			// asset. This consumes global Random values.
-			if (m_detailScriptableObject.DPAOEGAMDBM.r == 0.0f &&
-				m_detailScriptableObject.DPAOEGAMDBM.g == 0.0f &&
-				m_detailScriptableObject.DPAOEGAMDBM.b == 0.0f)
+			if (m_detailScriptableObject.DebugColor.r == 0.0f &&
+				m_detailScriptableObject.DebugColor.g == 0.0f &&
+				m_detailScriptableObject.DebugColor.b == 0.0f)
 			{
 				var randomDebugColor = new Vector3(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value);
 				var randomDebugColorNormalized = randomDebugColor.normalized;
-				m_detailScriptableObject.DPAOEGAMDBM = new Color(randomDebugColorNormalized.x, randomDebugColorNormalized.y, randomDebugColorNormalized.z, 1.0f);
+				m_detailScriptableObject.DebugColor = new Color(randomDebugColorNormalized.x, randomDebugColorNormalized.y, randomDebugColorNormalized.z, 1.0f);
 			}
 
 			// A zero value is filled with 25–50 % of the cell half-diagonal, also stored on the
 			// asset.
-			if (m_detailScriptableObject.BPDGIPDFCBK == 0.0f)
+			if (m_detailScriptableObject.DebugCellSize == 0.0f)
 			{
 				var extents = m_gpuCells[0].CellBounds.extents;
 				var randomBladeLength = extents.magnitude * ((UnityEngine.Random.value * 0.5f + 0.5f) * 0.5f);
-				m_detailScriptableObject.BPDGIPDFCBK = randomBladeLength;
+				m_detailScriptableObject.DebugCellSize = randomBladeLength;
 			}
 
 
 			// The squared distance limits are padded by the cell half-diagonal, so a cell whose
 			// centre is slightly past the radius still counts.
 			m_maxDistSqr = new Vector3(0, 0, c_seaInnerBounds + m_gpuCells[0].CellBounds.extents.magnitude).sqrMagnitude;
-			m_maxZprimeDistSqr = new Vector3(0, 0, c_seaOuterBounds * FloraGlobals.Settings.ObjectGlobalDistanceModifier +
+			m_maxZprimeDistSqr = new Vector3(0, 0, c_seaOuterBounds +
 				m_gpuCells[0].CellBounds.extents.magnitude).sqrMagnitude;
 
 			m_initSuccessful = true;
@@ -866,8 +866,8 @@ namespace ZenneDor.Flora
 
 		/// <summary>
 		/// Generates only cells that have no slot, or whose slot was since taken by another cell.
-		/// Each generation advances the ring counter, so the oldest slot is recycled. overrideIndex
-		/// replaces the layer only for cells never seen before.
+		/// Each generation advances the ring counter, so the oldest slot is recycled. overrideIndex,
+		/// when given, replaces the layer for every cell generated.
 		/// </summary>
 		public void CalculateCellItems(
 			ref int activeCellsLength,
@@ -877,30 +877,30 @@ namespace ZenneDor.Flora
 			if (m_gpuCells == null || activeCellsData == null)
 				return;
 
+			var index = overrideIndex == -1 ? DetailSettings.SourceDataIndex : overrideIndex;
 			for (int i = 0; i < activeCellsLength + 1; i++)
 			{
-				if (m_cellToPoolIndex[activeCellsData[i].NPDEBPGNKDD] == -1)
+				if (m_cellToPoolIndex[activeCellsData[i].Index] == -1)
 				{
 					IncrementPoolCounter();
-					var index = overrideIndex == -1 ? DetailSettings.CFHCJHJEJDI : overrideIndex;
 					GenerateCellItems(
 						ref m_localCameraCells,
 						index,
-						activeCellsData[i].NPDEBPGNKDD,
+						activeCellsData[i].Index,
 						GetPoolIndex());
-					m_cellToPoolIndex[activeCellsData[i].NPDEBPGNKDD] = GetPoolIndex();
-					m_gpuCells[GetPoolIndex()].CellIndex = activeCellsData[i].NPDEBPGNKDD;
+					m_cellToPoolIndex[activeCellsData[i].Index] = GetPoolIndex();
+					m_gpuCells[GetPoolIndex()].CellIndex = activeCellsData[i].Index;
 				}
-				else if (m_gpuCells[m_cellToPoolIndex[activeCellsData[i].NPDEBPGNKDD]].CellIndex != activeCellsData[i].NPDEBPGNKDD)
+				else if (m_gpuCells[m_cellToPoolIndex[activeCellsData[i].Index]].CellIndex != activeCellsData[i].Index)
 				{
 					IncrementPoolCounter();
 					GenerateCellItems(
 						ref m_localCameraCells,
-						DetailSettings.CFHCJHJEJDI,
-						activeCellsData[i].NPDEBPGNKDD,
+						index,
+						activeCellsData[i].Index,
 						GetPoolIndex());
-					m_cellToPoolIndex[activeCellsData[i].NPDEBPGNKDD] = GetPoolIndex();
-					m_gpuCells[GetPoolIndex()].CellIndex = activeCellsData[i].NPDEBPGNKDD;
+					m_cellToPoolIndex[activeCellsData[i].Index] = GetPoolIndex();
+					m_gpuCells[GetPoolIndex()].CellIndex = activeCellsData[i].Index;
 				}
 			}
 		}
@@ -929,57 +929,57 @@ namespace ZenneDor.Flora
 		/// </summary>
 		public void UpdateLocalCameraCells()
 		{
-			m_localCameraCells.FEPCAECBCAD = -1;
-			m_localCameraCells.FKHMOKLLBKM.SetAll(false);
-			var targetCameraCells = m_terrainTileData.APIKJIINAAB;
-			var targetPosAdjusted = this.m_terrainTileData.PCMEEBIDNKP.transform.position - this.m_terrainTileData.NAEOEGPGKPK.PEIGOPKNCIA;
-			var c_riverSqr = DetailSettings.HNLHBIDHOLE * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
-			var c_seaInnerBounds = DetailSettings.HNGBPPBHBHB * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
-			var c_seaOuterBounds = new Vector2(c_seaInnerBounds + this.m_localCameraCells.EPNIEGPOHMP, 0.0f).sqrMagnitude;
+			m_localCameraCells.ActiveCellsDataCounter = -1;
+			m_localCameraCells.ActiveCellsBool.SetAll(false);
+			var targetCameraCells = m_terrainTileData.CameraCellData;
+			var targetPosAdjusted = this.m_terrainTileData.DetailCamera.transform.position - this.m_terrainTileData.CoreFloraTerrainData.Position;
+			var c_riverSqr = DetailSettings.InDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
+			var c_seaInnerBounds = DetailSettings.OutDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
+			var c_seaOuterBounds = new Vector2(c_seaInnerBounds + this.m_localCameraCells.Radius, 0.0f).sqrMagnitude;
 			// The inner-hole distance is squared but keeps its sign. When the hole radius is
 			// smaller than the cell radius it becomes negative, and the distSqr > innerHoleDist
 			// test passes for every cell.
-			var innerHoleDistTmp = c_riverSqr - this.m_localCameraCells.EPNIEGPOHMP;
+			var innerHoleDistTmp = c_riverSqr - this.m_localCameraCells.Radius;
 			var innerHoleSign = Mathf.Sign(innerHoleDistTmp);
-			var innerHoleDist = new Vector2(c_riverSqr - this.m_localCameraCells.EPNIEGPOHMP, 0.0f).sqrMagnitude * innerHoleSign;
-			var generatorInnerBounds = new Vector2(c_seaInnerBounds + targetCameraCells.EPNIEGPOHMP, 0.0f).sqrMagnitude;
+			var innerHoleDist = new Vector2(c_riverSqr - this.m_localCameraCells.Radius, 0.0f).sqrMagnitude * innerHoleSign;
+			var generatorInnerBounds = new Vector2(c_seaInnerBounds + targetCameraCells.Radius, 0.0f).sqrMagnitude;
 			for (int i = 0; i < targetCameraCells.ActiveCellsDataCounter + 1; i++)
 			{
 				//Checking if we need to generate the cell keeps it vs culling it later
-				var c = (float)targetCameraCells.ActiveCellsData[i].NPDEBPGNKDD / targetCameraCells.EPKNNPPAMHK;
+				var c = (float)targetCameraCells.ActiveCellsData[i].Index / targetCameraCells.Count;
 				var y = Mathf.FloorToInt(c);
 				var fg = c - y;
-				var cY = targetCameraCells.ActiveCellsData[i].NPDEBPGNKDD / targetCameraCells.EPKNNPPAMHK;
-				var cX = targetCameraCells.ActiveCellsData[i].NPDEBPGNKDD - cY * targetCameraCells.EPKNNPPAMHK;
-				var distSqrTmp = (targetCameraCells.JAEGCOALJCE[cX, cY] - targetPosAdjusted).sqrMagnitude;
+				var cY = targetCameraCells.ActiveCellsData[i].Index / targetCameraCells.Count;
+				var cX = targetCameraCells.ActiveCellsData[i].Index - cY * targetCameraCells.Count;
+				var distSqrTmp = (targetCameraCells.CellCentres[cX, cY] - targetPosAdjusted).sqrMagnitude;
 				if (distSqrTmp < generatorInnerBounds)
 				{
 					// Maps the target cell to the first local index of its block. With 4 target
 					// cells per side and KGCIPMGPFNF 2 (8 local per side), target 6 gives c = 1.5,
 					// y = 1, fg = 0.5 → 1·8·2 + 4 = 20, which is local row 2, column 4.
-					var Index = y * this.m_localCameraCells.EPKNNPPAMHK * DetailSettings.KGCIPMGPFNF + (int)(fg * this.m_localCameraCells.EPKNNPPAMHK);
-					for (int j = 0; j < DetailSettings.KGCIPMGPFNF; j++)
+					var Index = y * this.m_localCameraCells.Count * DetailSettings.SubCellDivision + (int)(fg * this.m_localCameraCells.Count);
+					for (int j = 0; j < DetailSettings.SubCellDivision; j++)
 					{
-						for (int k = 0; k < DetailSettings.KGCIPMGPFNF; k++)
+						for (int k = 0; k < DetailSettings.SubCellDivision; k++)
 						{
-							var i2 = Index + k + j * this.m_localCameraCells.EPKNNPPAMHK;
-							cY = i2 / this.m_localCameraCells.EPKNNPPAMHK;
-							cX = i2 - cY * this.m_localCameraCells.EPKNNPPAMHK;
-							var distSqr = (this.m_localCameraCells.JAEGCOALJCE[cX, cY] - targetPosAdjusted).sqrMagnitude;
+							var i2 = Index + k + j * this.m_localCameraCells.Count;
+							cY = i2 / this.m_localCameraCells.Count;
+							cX = i2 - cY * this.m_localCameraCells.Count;
+							var distSqr = (this.m_localCameraCells.CellCentres[cX, cY] - targetPosAdjusted).sqrMagnitude;
 							if (distSqr < c_seaOuterBounds &&
 								distSqr > innerHoleDist)
 							{
 
 								if (FrustumSphereTest(
-									m_terrainTileData.GNLGJGJGCLP,
-									this.m_localCameraCells.JAEGCOALJCE[cX, cY] + this.m_terrainTileData.NAEOEGPGKPK.PEIGOPKNCIA,
-									m_localCameraCells.EPNIEGPOHMP))
+									m_terrainTileData.cFPlanes,
+									this.m_localCameraCells.CellCentres[cX, cY] + this.m_terrainTileData.CoreFloraTerrainData.Position,
+									m_localCameraCells.Radius))
 								{
-									this.m_localCameraCells.FEPCAECBCAD++;
+									this.m_localCameraCells.ActiveCellsDataCounter++;
 
-									this.m_localCameraCells.IJHBLDEPLMJ[this.m_localCameraCells.FEPCAECBCAD].NPDEBPGNKDD = i2;
-									this.m_localCameraCells.IJHBLDEPLMJ[this.m_localCameraCells.FEPCAECBCAD].DistSqr = distSqr;
-									this.m_localCameraCells.FKHMOKLLBKM.Set(i2, true);
+									this.m_localCameraCells.ActiveCellsData[this.m_localCameraCells.ActiveCellsDataCounter].Index = i2;
+									this.m_localCameraCells.ActiveCellsData[this.m_localCameraCells.ActiveCellsDataCounter].DistSqr = distSqr;
+									this.m_localCameraCells.ActiveCellsBool.Set(i2, true);
 								}
 							}
 						}
@@ -1030,15 +1030,15 @@ namespace ZenneDor.Flora
 			float scaleX,
 			float scaleY)
 		{
-			float sampleY = (x + xFraction) * sampleScaleX * m_detailScriptableObject.NEHFEJFKPJM;
-			float sampleZ = (z + zFraction) * sampleScaleZ * m_detailScriptableObject.NEHFEJFKPJM;
-			float yX = Mathf.PerlinNoise(sampleY + 0.001f * m_localCameraCells.ANBJOGFFAKB, sampleZ);
-			float zY = Mathf.PerlinNoise(sampleY, sampleZ + 0.001f * m_localCameraCells.ANBJOGFFAKB);
-			Vector3 tangentY = new Vector3(0.001f * m_localCameraCells.ANBJOGFFAKB, (yX - centerNoise) * scaleX, 0f);
-			Vector3 bitangentZ = new Vector3(0f, (zY - centerNoise) * scaleY, 0.001f * m_localCameraCells.ANBJOGFFAKB);
+			float sampleY = (x + xFraction) * sampleScaleX * m_detailScriptableObject.NoiseScale;
+			float sampleZ = (z + zFraction) * sampleScaleZ * m_detailScriptableObject.NoiseScale;
+			float yX = Mathf.PerlinNoise(sampleY + 0.001f * m_localCameraCells.Size, sampleZ);
+			float zY = Mathf.PerlinNoise(sampleY, sampleZ + 0.001f * m_localCameraCells.Size);
+			Vector3 tangentY = new Vector3(0.001f * m_localCameraCells.Size, (yX - centerNoise) * scaleX, 0f);
+			Vector3 bitangentZ = new Vector3(0f, (zY - centerNoise) * scaleY, 0.001f * m_localCameraCells.Size);
 			Vector3 normal = Vector3.Cross(bitangentZ, tangentY);
 
-			if (m_detailScriptableObject.FIENHIPENOF)
+			if (m_detailScriptableObject.InvertNoise)
 			{
 				normal = -normal;
 			}
@@ -1069,71 +1069,73 @@ namespace ZenneDor.Flora
 
 		/// <summary>
 		/// Rebuilds only in play mode inside the editor with a non-empty grid. A null material
-		/// stops the rebuild at that submesh, and later entries stay null.
+		/// is skipped and its entry stays null; the other submeshes are rebuilt.
 		/// </summary>
 		internal void RebuildMaterials()
 		{
-			if (Application.isPlaying && Application.isEditor && m_terrainTileData.APIKJIINAAB.EPKNNPPAMHK != 0)
+			if (Application.isPlaying && Application.isEditor && m_terrainTileData.CameraCellData.Count != 0)
 			{
-				if (m_detailScriptableObject.GKOIHPDENNP == null)
+				if (m_detailScriptableObject.Mat == null)
 				{
 					return;
 				}
 
-				float c_riverSqr = DetailSettings.HNLHBIDHOLE * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
-				float c_seaInnerBounds = DetailSettings.HNGBPPBHBHB * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
-				float c_seaOuterBounds = DetailSettings.GMMBNMEALJH * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
+				float c_riverSqr = DetailSettings.InDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
+				float c_seaInnerBounds = DetailSettings.OutDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
+				float c_seaOuterBounds = DetailSettings.ZprimeMaxDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
 
-				m_mat = new Material[m_detailScriptableObject.GKOIHPDENNP.Length];
-				for (int i = 0; i < m_detailScriptableObject.GKOIHPDENNP.Length; i++)
+				m_mat = new Material[m_detailScriptableObject.Mat.Length];
+				for (int i = 0; i < m_detailScriptableObject.Mat.Length; i++)
 				{
-					if (m_detailScriptableObject.GKOIHPDENNP[i] == null)
+					if (m_detailScriptableObject.Mat[i] == null)
 					{
-						return;
+						continue;
 					}
 					//Copy
-					m_mat[i] = new Material(m_detailScriptableObject.GKOIHPDENNP[i]);
-					m_mat[i].shader = m_detailScriptableObject.GKOIHPDENNP[i].shader;
+					m_mat[i] = new Material(m_detailScriptableObject.Mat[i]);
+					m_mat[i].shader = m_detailScriptableObject.Mat[i].shader;
 					m_mat[i].SetColor("_ColorA", new Color(
-							DetailSettings.ILDBLEHDBAP.r * 2.0f,
-							m_detailScriptableObject.ILDBLEHDBAP.g * 2.0f,
-							m_detailScriptableObject.ILDBLEHDBAP.b * 2.0f,
-							m_detailScriptableObject.ILDBLEHDBAP.a));
+							DetailSettings.ColorA.r * 2.0f,
+							m_detailScriptableObject.ColorA.g * 2.0f,
+							m_detailScriptableObject.ColorA.b * 2.0f,
+							m_detailScriptableObject.ColorA.a));
 					m_mat[i].SetColor("_ColorB", new Color(
-							DetailSettings.MFFNAELOMGM.r * 2.0f,
-							m_detailScriptableObject.MFFNAELOMGM.g * 2.0f,
-							m_detailScriptableObject.MFFNAELOMGM.b * 2.0f,
-							m_detailScriptableObject.MFFNAELOMGM.a));
+							DetailSettings.ColorB.r * 2.0f,
+							m_detailScriptableObject.ColorB.g * 2.0f,
+							m_detailScriptableObject.ColorB.b * 2.0f,
+							m_detailScriptableObject.ColorB.a));
 					m_mat[i].SetVector("_detailBehaviorData", new Vector4(
 							c_seaInnerBounds,
-							m_detailScriptableObject.ICGDKBEKFAF,
+							m_detailScriptableObject.OutFadeDistance,
 							c_riverSqr,
-							m_detailScriptableObject.HNJEEDMFFDF));
-					m_mat[i].renderQueue = m_detailScriptableObject.GKOIHPDENNP[i].renderQueue + m_detailScriptableObject.OCCHEAKDLGG;
+							m_detailScriptableObject.InFadeDistance));
+					m_mat[i].renderQueue = m_detailScriptableObject.Mat[i].renderQueue + m_detailScriptableObject.DrawBias;
 				}
-				if (m_detailScriptableObject.Zprime && m_detailScriptableObject.CLHGCIIMIGK != null)
+				if (m_detailScriptableObject.Zprime && m_detailScriptableObject.ZprimeShader != null)
 				{
-					for (int i = 0; i < m_detailScriptableObject.GKOIHPDENNP.Length; i++)
+					for (int i = 0; i < m_detailScriptableObject.Mat.Length; i++)
 					{
+						if (m_detailScriptableObject.Mat[i] == null)
+							continue;
 						//Copy
-						m_zPrimeMat[i] = new Material(m_detailScriptableObject.GKOIHPDENNP[i]);
+						m_zPrimeMat[i] = new Material(m_detailScriptableObject.Mat[i]);
 						m_zPrimeMat[i].shader = DetailSettings.ZprimeShader;
 						m_zPrimeMat[i].SetColor("_ColorA", new Color(
-								DetailSettings.ILDBLEHDBAP.r * 2.0f,
-								m_detailScriptableObject.ILDBLEHDBAP.g * 2.0f,
-								m_detailScriptableObject.ILDBLEHDBAP.b * 2.0f,
-								m_detailScriptableObject.ILDBLEHDBAP.a));
+								DetailSettings.ColorA.r * 2.0f,
+								m_detailScriptableObject.ColorA.g * 2.0f,
+								m_detailScriptableObject.ColorA.b * 2.0f,
+								m_detailScriptableObject.ColorA.a));
 						m_zPrimeMat[i].SetColor("_ColorB", new Color(
-								DetailSettings.MFFNAELOMGM.r * 2.0f,
-								m_detailScriptableObject.MFFNAELOMGM.g * 2.0f,
-								m_detailScriptableObject.MFFNAELOMGM.b * 2.0f,
-								m_detailScriptableObject.MFFNAELOMGM.a));
+								DetailSettings.ColorB.r * 2.0f,
+								m_detailScriptableObject.ColorB.g * 2.0f,
+								m_detailScriptableObject.ColorB.b * 2.0f,
+								m_detailScriptableObject.ColorB.a));
 						m_zPrimeMat[i].SetVector("_detailBehaviorData", new Vector4(
 								c_seaOuterBounds,
-								m_detailScriptableObject.ICGDKBEKFAF,
+								m_detailScriptableObject.OutFadeDistance,
 								c_riverSqr,
-								m_detailScriptableObject.HNJEEDMFFDF));
-						m_zPrimeMat[i].renderQueue = m_zPrimeMat[i].renderQueue + m_detailScriptableObject.OCCHEAKDLGG - m_detailScriptableObject.ZprimeDrawBias;
+								m_detailScriptableObject.InFadeDistance));
+						m_zPrimeMat[i].renderQueue = m_zPrimeMat[i].renderQueue + m_detailScriptableObject.DrawBias - m_detailScriptableObject.ZprimeDrawBias;
 					}
 				}
 			}

@@ -44,7 +44,7 @@ namespace ZenneDor.Flora
             // The caller's planes array is overwritten with this camera's frustum. It must hold
             // six planes.
             GeometryUtility.CalculateFrustumPlanes(cam, planes);
-            return GeometryUtility.TestPlanesAABB(planes, m_CoreFloraTerrainData.TerrainBounds);        
+            return GeometryUtility.TestPlanesAABB(planes, m_CoreFloraTerrainData.Bounds);        
         }
 
         #endregion
@@ -107,9 +107,9 @@ namespace ZenneDor.Flora
             {
                 return true;
             }
-            // Camera.main can be null, and true is returned anyway.
+            // Camera.main can be null, and then false is returned.
             m_detailCamera = Camera.main;
-            return true;
+            return m_detailCamera != null;
         }
 
         /// <summary>

@@ -12,6 +12,11 @@ namespace ZenneDor.Flora
 
         private static FloraGlobalData m_floraSettings = new FloraGlobalData();
 
+        static FloraGlobals()
+        {
+            m_floraSettings.onChangeCheck += ChangeCheck;
+        }
+
         public static FloraGlobalData Settings
         {
             get => m_floraSettings;
