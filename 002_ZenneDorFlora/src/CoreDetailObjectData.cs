@@ -118,7 +118,7 @@ namespace ZenneDor.Flora
 		/// <summary>
 		/// Estimates the surface normal by finite differences. It re-samples the height map 0.001
 		/// further along u and along v and compares each sample with centerHeight. On flat ground,
-		/// with d = 0.001 * ANBJOGFFAKB, Cross((0,0,d),(d,0,0)) = (0,d²,0), so the result points up
+		/// with d = 0.001 * Size, Cross((0,0,d),(d,0,0)) = (0,d²,0), so the result points up
 		/// and is not unit length.
 		/// </summary>
 		private Vector3 GetTerrainNormal(
@@ -300,7 +300,7 @@ namespace ZenneDor.Flora
 						{
 							for (int X = 0; X < m_density; X++)
 							{
-								// Jitter is at most GPCOONEHLMA half-spacings. The clamp keeps gx
+								// Jitter is at most MaxJitter half-spacings. The clamp keeps gx
 								// and gz strictly inside (0,1), so the sampling below never leaves
 								// the cell.
 								var randomOffset = m_detailScriptableObject.MaxJitter * randomDistX * 0.5f * UnityEngine.Random.insideUnitCircle;
@@ -324,7 +324,7 @@ namespace ZenneDor.Flora
 									continue;
 
 								// Each filter below multiplies density and rejects the point as
-								// soon as it drops under ELINLBNHMPC. Changing their order changes
+								// soon as it drops under AlphaThreshold. Changing their order changes
 								// which later random draws happen, and so the whole scatter of the
 								// cell.
 								var pDensity = m_detailScriptableObject.ScaleByAlpha.Evaluate(Noise);
@@ -474,8 +474,8 @@ namespace ZenneDor.Flora
 											}
 									}
 
-									// GOJJAABLLME blends from following the terrain normal (0) to
-									// staying upright (1). KNHOAGDEIIM blends the facing from +Z
+									// AlignToUp blends from following the terrain normal (0) to
+									// staying upright (1). AlignForwardToSlope blends the facing from +Z
 									// toward the flattened downhill direction.
 									rotation = Quaternion.FromToRotation(Vector3.up,
 										Vector3.Slerp(tangentVec,
@@ -488,8 +488,8 @@ namespace ZenneDor.Flora
 											m_detailScriptableObject.AlignForwardToSlope),
 										Vector3.up);
 
-									// A random yaw in ±180° scaled by KBBFNNKGDAF, plus the fixed
-									// offset EEOKPIPKEAB.
+									// A random yaw in ±180° scaled by RandomRotationRange, plus the fixed
+									// offset ForwardAngleBias.
 									rotation *= Quaternion.Euler(0, UnityEngine.Random.Range(-180.0f, 180.0f) * m_detailScriptableObject.RandomRotationRange + m_detailScriptableObject.ForwardAngleBias, 0);
 								}
 								else
@@ -511,7 +511,7 @@ namespace ZenneDor.Flora
 								// describes the pure TRS. The bottom-row slot of ObjectToWorld
 								// then carries a per-instance value clamped to 0..1: the curve of
 								// density divided by the random factor, plus noise within
-								// ±KGELNMLGJDP.
+								// ±ColorRandomization.
 								m_cpuTempTRS[curOut].WorldToObject = m_cpuTempTRS[curOut].Obj2World.inverse;
 								m_cpuTempTRS[curOut].Obj2World.m30 = Mathf.Clamp01(m_detailScriptableObject.ColorTransition.Evaluate(density * (1.0f / rndDensity)) +
 									UnityEngine.Random.Range(-m_detailScriptableObject.ColorRandomization,
@@ -922,9 +922,9 @@ namespace ZenneDor.Flora
 		}
 
 		/// <summary>
-		/// Rebuilds the local active list from the target cell list. The local grid is KGCIPMGPFNF
-		/// times finer per side. Each target cell within reach expands to a KGCIPMGPFNF ×
-		/// KGCIPMGPFNF block of local cells, each kept only if it lies in the distance ring and
+		/// Rebuilds the local active list from the target cell list. The local grid is SubCellDivision
+		/// times finer per side. Each target cell within reach expands to a SubCellDivision ×
+		/// SubCellDivision block of local cells, each kept only if it lies in the distance ring and
 		/// passes the frustum test.
 		/// </summary>
 		public void UpdateLocalCameraCells()
@@ -955,7 +955,7 @@ namespace ZenneDor.Flora
 				if (distSqrTmp < generatorInnerBounds)
 				{
 					// Maps the target cell to the first local index of its block. With 4 target
-					// cells per side and KGCIPMGPFNF 2 (8 local per side), target 6 gives c = 1.5,
+					// cells per side and SubCellDivision 2 (8 local per side), target 6 gives c = 1.5,
 					// y = 1, fg = 0.5 → 1·8·2 + 4 = 20, which is local row 2, column 4.
 					var Index = y * this.m_localCameraCells.Count * DetailSettings.SubCellDivision + (int)(fg * this.m_localCameraCells.Count);
 					for (int j = 0; j < DetailSettings.SubCellDivision; j++)
@@ -1016,7 +1016,7 @@ namespace ZenneDor.Flora
 
 		/// <summary>
 		/// Finite-difference normal of the Perlin field used for density, with the same step as
-		/// GetTerrainNormal. It is flipped when FIENHIPENOF inverts the noise, so the slope follows
+		/// GetTerrainNormal. It is flipped when InvertNoise inverts the noise, so the slope follows
 		/// the inverted density.
 		/// </summary>
 		private Vector3 GetNoiseNormal(
