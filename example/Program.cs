@@ -1,5 +1,5 @@
-// Plays the host's part with the engine stand-in: builds a small scene, runs one frame of each
-// job and prints what comes back.
+// Plays the host's part with the engine stand-in: builds a small scene, sends the engine's
+// messages and prints what comes back.
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -29,7 +29,7 @@ terrainData.SetDetailLayer(0, 0, 0, grass);
 var tileObject = new GameObject("Flora tile");
 var terrain = tileObject.AddComponent<Terrain>();
 terrain.terrainData = terrainData;
-var cells = tileObject.AddComponent<CoreCameraCellsObjectData>();
+tileObject.AddComponent<CoreCameraCellsObjectData>();
 var tile = tileObject.AddComponent<CoreFloraTerrainTileObjectData>();
 tile.UnityTerrain = terrain;
 tile.BaselineCellDensity = CoreCommonFloraData.CellDensity.Four;
@@ -43,44 +43,40 @@ settings.Mesh = mesh;
 settings.Mat = new[] { new Material(Shader.Find("Flora/Grass")) };
 var detailObject = new GameObject("Grass");
 detailObject.transform.parent = tileObject.transform;
-var detail = detailObject.AddComponent<CoreDetailObjectData>();
-detail.TerrainTileData = tile;
-detail.DetailScriptableObject = settings;
+detailObject.AddComponent<CoreDetailObjectData>().DetailScriptableObject = settings;
 
 var cameraObject = new GameObject("Main Camera") { tag = "MainCamera" };
 cameraObject.AddComponent<Camera>();
 cameraObject.transform.position = new Vector3(16, 10, -8);
 cameraObject.transform.rotation = Quaternion.Euler(20, 0, 0);
 
-// One frame, as the game runs it.
-var unityTerrain = tile.UnityTerrain;
-var terrainCopy = tile.CoreFloraTerrainData;
-tile.CaptureUnityTerrain(ref unityTerrain, ref terrainCopy);
-tile.CoreFloraTerrainData = terrainCopy;
-Console.WriteLine($"Flora: terrain captured, camera found = {tile.FindCamera()}");
-tile.CalculateFrustumPlanes(tile.cFPlanes, tile.DetailCamera);
-var cellData = tile.CameraCellData;
-cells.InitCells(ref cellData, ref terrainCopy, (int)tile.BaselineCellDensity);
-cells.BuildCameraCells(ref cellData, ref terrainCopy);
-cells.CameraCellUpdate(tile.DetailCamera, tile.cFPlanes, ref cellData, ref terrainCopy);
-tile.CameraCellData = cellData;
-Console.WriteLine($"Flora: pool ready = {detail.InitPool()}");
-detail.UpdateLocalCameraCells();
-detail.UpdateGPUCells(-1);
-detail.Draw();
+// The engine enables the tile and runs one frame.
+tileObject.SendMessage("OnEnable");
+tileObject.SendMessage("Update");
+Console.WriteLine($"Flora: {tile.CameraCellData.ActiveCellsDataCounter + 1} of {tile.CameraCellData.Count * tile.CameraCellData.Count} camera cells active, {Instances()} instances generated, {Graphics.drawCalls.Count} draw calls recorded");
 
-var indirectArgs = new uint[5];
-long instances = 0;
-foreach (Graphics.DrawCall call in Graphics.drawCalls)
-{
-    call.bufferWithArgs.GetData(indirectArgs);
-    instances += indirectArgs[call.argsOffset / 4 + 1];
-}
-Console.WriteLine($"Flora: {cellData.ActiveCellsDataCounter + 1} of {cellData.Count * cellData.Count} camera cells active, {instances} instances generated, {Graphics.drawCalls.Count} draw calls recorded");
+// The editor draws the gizmos.
+tile.DrawDebugInfo = true;
+tileObject.SendMessage("OnDrawGizmos");
+Console.WriteLine($"Flora: {Gizmos.wireCubes.Count} debug boxes drawn");
 
-// A global setting changes, and the listeners hear of it.
-FloraGlobals.onRefreshDetailTerrainTile += () => Console.WriteLine("Flora: refresh of the terrain tiles ran");
-FloraGlobals.onRefreshDetailObject += () => Console.WriteLine("Flora: refresh of the detail objects ran");
-FloraGlobals.Settings.ObjectGlobalDensityModifier = 0.5f;
+// A global setting changes, the tile hears of it, and the next frame scatters again.
+FloraGlobals.Settings.ObjectGlobalDensityModifier = 4f;
 FloraGlobals.Settings.ChangeCheck();
-Console.WriteLine($"Flora: _PW_DetailGlobals = {Shader.GetGlobalVector("_PW_DetailGlobals")}");
+Graphics.drawCalls.Clear();
+tileObject.SendMessage("Update");
+Console.WriteLine($"Flora: density modifier 4, {Instances()} instances generated, _PW_DetailGlobals = {Shader.GetGlobalVector("_PW_DetailGlobals")}");
+tileObject.SendMessage("OnDisable");
+
+// The instances that the recorded draw calls draw.
+static long Instances()
+{
+    var indirectArgs = new uint[5];
+    long instances = 0;
+    foreach (Graphics.DrawCall call in Graphics.drawCalls)
+    {
+        call.bufferWithArgs.GetData(indirectArgs);
+        instances += indirectArgs[call.argsOffset / 4 + 1];
+    }
+    return instances;
+}

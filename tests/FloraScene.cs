@@ -64,7 +64,6 @@ namespace GameGraphics.Tests
             var detailObject = new GameObject("Grass");
             detailObject.transform.parent = TileObject.transform;
             Detail = detailObject.AddComponent<CoreDetailObjectData>();
-            Detail.TerrainTileData = Tile;
             Detail.DetailScriptableObject = Settings;
 
             CameraObject.AddComponent<Camera>();
@@ -95,12 +94,15 @@ namespace GameGraphics.Tests
             return cells;
         }
 
-        /// <summary>One frame of the tile and the detail object, the pool made on the first; returns what was drawn.</summary>
+        /// <summary>One frame of the tile and the detail object, step by step, the pool made on the first; returns what was drawn.</summary>
         public List<Graphics.DrawCall> Frame(int overrideIndex = -1)
         {
             UpdateTile();
             if (!m_pooled)
+            {
+                Detail.TerrainTileData = Tile;
                 Assert.True(m_pooled = Detail.InitPool());
+            }
             Detail.UpdateLocalCameraCells();
             Detail.UpdateGPUCells(overrideIndex);
             Graphics.drawCalls.Clear();
@@ -118,8 +120,17 @@ namespace GameGraphics.Tests
             return Array.ConvertAll(instances, instance => instance.Obj2World);
         }
 
+        /// <summary>Sends the tile an engine message and returns what was drawn.</summary>
+        public List<Graphics.DrawCall> Send(string message)
+        {
+            Graphics.drawCalls.Clear();
+            TileObject.SendMessage(message);
+            return new List<Graphics.DrawCall>(Graphics.drawCalls);
+        }
+
         public void Dispose()
         {
+            TileObject.SendMessage("OnDisable");
             UnityEngine.Object.DestroyImmediate(CameraObject);
             Application.isPlaying = Application.isEditor = false;
             Graphics.drawCalls.Clear();

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using ZenneDor.Flora;
@@ -73,17 +75,60 @@ namespace GameGraphics.Tests
             Assert.False(scene.Tile.DistanceTest(24.9f, Vector3.zero, new Vector3(3, 4, 0)));
         }
 
+        private static int InstanceCount(List<Graphics.DrawCall> calls) => calls.Sum(call => FloraScene.Instances(call).Length);
+
         [Fact]
-        public void FindCameraTellsWhetherAMainCameraWasFound()
+        public void TheTilesMessagesRunAFrameDrawItsGizmosAndReleaseItsPools()
         {
             using var scene = new FloraScene();
+            scene.TileObject.SendMessage("OnEnable");
             scene.CameraObject.tag = "Untagged";
-            Assert.False(scene.Tile.FindCamera());
-            Assert.Null(scene.Tile.DetailCamera);
+            Assert.Empty(scene.Send("Update"));
 
             scene.CameraObject.tag = "MainCamera";
-            Assert.True(scene.Tile.FindCamera());
-            Assert.Same(scene.CameraObject.transform.gameObject, scene.Tile.DetailCamera.gameObject);
+            List<Graphics.DrawCall> calls = scene.Send("Update");
+            Assert.Same(scene.Tile, scene.Detail.TerrainTileData);
+            Assert.Equal(4, scene.Tile.CameraCellData.Count);
+            Assert.InRange(scene.Tile.CameraCellData.ActiveCellsDataCounter, 0, 15);
+            Assert.NotEmpty(calls);
+            Assert.All(calls, call => Assert.NotEmpty(FloraScene.Instances(call)));
+
+            scene.Send("OnDrawGizmos");
+            Assert.Empty(Gizmos.wireCubes);
+            scene.Tile.DrawDebugInfo = true;
+            scene.Send("OnDrawGizmos");
+            Assert.Equal(16 + calls.Count, Gizmos.wireCubes.Count);
+
+            scene.Settings.DisableDraw = true;
+            Assert.Empty(scene.Send("Update"));
+
+            scene.Send("OnDisable");
+            Assert.All(calls, call => Assert.False(call.bufferWithArgs.IsValid()));
+        }
+
+        [Fact]
+        public void ADensityChangeScattersAgainAndATileRefreshCapturesTheTerrainAgain()
+        {
+            using var scene = new FloraScene();
+            scene.TileObject.SendMessage("OnEnable");
+            int before = InstanceCount(scene.Send("Update"));
+            try
+            {
+                FloraGlobals.Settings.ObjectGlobalDensityModifier = 4;
+                FloraGlobals.Settings.ChangeCheck();
+                Assert.True(InstanceCount(scene.Send("Update")) > before);
+            }
+            finally
+            {
+                FloraGlobals.Settings.ObjectGlobalDensityModifier = 1;
+                FloraGlobals.Settings.ChangeCheck();
+            }
+
+            scene.Tile.MaximumDrawDistance = 1;
+            Assert.NotEmpty(scene.Send("Update"));
+            FloraGlobals.Refresh();
+            Assert.Empty(scene.Send("Update"));
+            Assert.Equal(-1, scene.Tile.CameraCellData.ActiveCellsDataCounter);
         }
     }
 }

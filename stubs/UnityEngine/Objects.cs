@@ -1,8 +1,10 @@
 // Stand-in for the Unity engine, the host of this code: it is not the engine. Objects, game
 // objects with their components and a parent hierarchy, and the editor and debug hooks. There is
-// no scene loop: the caller plays the host and calls each step.
+// no scene loop: the caller plays the host and sends each message.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -38,12 +40,25 @@ namespace UnityEngine
             components.Add(component);
             return component;
         }
+
+        /// <summary>Calls the parameterless method of that name, private ones too, on each component, as the engine sends its messages.</summary>
+        public void SendMessage(string methodName)
+        {
+            foreach (Component component in components.ToArray())
+                component.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes)?.Invoke(component, null);
+        }
     }
 
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
+
+        public T GetComponent<T>() => gameObject.components.OfType<T>().FirstOrDefault();
+
+        /// <summary>This GameObject's components of type T, then those of each child in turn, depth first.</summary>
+        public T[] GetComponentsInChildren<T>() =>
+            gameObject.components.OfType<T>().Concat(transform.children.SelectMany(child => child.GetComponentsInChildren<T>())).ToArray();
 
         /// <summary>Looks on this GameObject first, then on each parent in turn.</summary>
         public T GetComponentInParent<T>()
@@ -61,7 +76,19 @@ namespace UnityEngine
     {
         public Vector3 position { get; set; }
         public Quaternion rotation { get; set; } = Quaternion.identity;
-        public Transform parent { get; set; }
+        internal readonly List<Transform> children = new List<Transform>();
+        private Transform m_parent;
+
+        public Transform parent
+        {
+            get => m_parent;
+            set
+            {
+                m_parent?.children.Remove(this);
+                m_parent = value;
+                value?.children.Add(this);
+            }
+        }
     }
 
     public class MonoBehaviour : Component
