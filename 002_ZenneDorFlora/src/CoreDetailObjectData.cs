@@ -804,7 +804,7 @@ namespace ZenneDor.Flora
 								m_detailScriptableObject.OutFadeDistance,
 								c_riverSqr,
 								m_detailScriptableObject.InFadeDistance));
-						m_zPrimeMat[i].renderQueue = m_zPrimeMat[i].renderQueue + m_detailScriptableObject.DrawBias + m_detailScriptableObject.ZprimeDrawBias;
+						m_zPrimeMat[i].renderQueue = m_zPrimeMat[i].renderQueue + m_detailScriptableObject.DrawBias - m_detailScriptableObject.ZprimeDrawBias;
 					}
 				}
 			}
