@@ -668,20 +668,20 @@ namespace ZenneDor.Flora
 				return false;
 			}
 
-			float c_riverSqr = DetailSettings.InDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
-			float c_seaInnerBounds = DetailSettings.OutDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
-			float c_seaOuterBounds = DetailSettings.ZprimeMaxDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
+			float inDistance = DetailSettings.InDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
+			float outDistance = DetailSettings.OutDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
+			float zprimeMaxDistance = DetailSettings.ZprimeMaxDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
 
 			if (m_gpuCells == null)
 			{
 				if (cameraCells.IsReady)
 				{
-					// The pool size estimates how many cells fit in the ring between the inner
-					// bound ± the cell radius, doubled and capped by the grid size. With an inner
-					// bound of 50, radius 10 and cell size 10: (π·60² − π·40²)/100 ≈ 62.8 → 63, ×2
+					// The pool size estimates how many cells fit in the ring between the out
+					// distance ± the cell radius, doubled and capped by the grid size. With an out
+					// distance of 50, radius 10 and cell size 10: (π·60² − π·40²)/100 ≈ 62.8 → 63, ×2
 					// = 126, capped by e.g. 16² = 256 → 126 slots.
-					var outerRadius = c_seaInnerBounds + cameraCells.Radius;
-					var innerRadius = Mathf.Max(c_seaInnerBounds - cameraCells.Radius, 0f);
+					var outerRadius = outDistance + cameraCells.Radius;
+					var innerRadius = Mathf.Max(outDistance - cameraCells.Radius, 0f);
 					var outerArea = outerRadius * outerRadius * Mathf.PI;
 					var innerArea = innerRadius * innerRadius * Mathf.PI;
 					var cellsNeeded = (int)Mathf.Ceil((outerArea - innerArea) / (cameraCells.Size * cameraCells.Size));
@@ -773,9 +773,9 @@ namespace ZenneDor.Flora
 						m_detailScriptableObject.ColorB.b * 2.0f,
 						m_detailScriptableObject.ColorB.a));
 				m_mat[i].SetVector("_detailBehaviorData", new Vector4(
-						c_seaInnerBounds,
+						outDistance,
 						m_detailScriptableObject.OutFadeDistance,
-						c_riverSqr,
+						inDistance,
 						m_detailScriptableObject.InFadeDistance));
 				m_mat[i].renderQueue = m_detailScriptableObject.Mat[i].renderQueue + m_detailScriptableObject.DrawBias;
 			}
@@ -800,9 +800,9 @@ namespace ZenneDor.Flora
 								m_detailScriptableObject.ColorB.b * 2.0f,
 								m_detailScriptableObject.ColorB.a));
 						m_zPrimeMat[i].SetVector("_detailBehaviorData", new Vector4(
-								c_seaInnerBounds,
+								outDistance,
 								m_detailScriptableObject.OutFadeDistance,
-								c_riverSqr,
+								inDistance,
 								m_detailScriptableObject.InFadeDistance));
 						m_zPrimeMat[i].renderQueue = m_zPrimeMat[i].renderQueue + m_detailScriptableObject.DrawBias - m_detailScriptableObject.ZprimeDrawBias;
 					}
@@ -838,8 +838,8 @@ namespace ZenneDor.Flora
 
 			// The squared distance limits are padded by the cell half-diagonal, so a cell whose
 			// centre is slightly past the radius still counts.
-			m_maxDistSqr = new Vector3(0, 0, c_seaInnerBounds + m_gpuCells[0].CellBounds.extents.magnitude).sqrMagnitude;
-			m_maxZprimeDistSqr = new Vector3(0, 0, c_seaOuterBounds +
+			m_maxDistSqr = new Vector3(0, 0, outDistance + m_gpuCells[0].CellBounds.extents.magnitude).sqrMagnitude;
+			m_maxZprimeDistSqr = new Vector3(0, 0, zprimeMaxDistance +
 				m_gpuCells[0].CellBounds.extents.magnitude).sqrMagnitude;
 
 			m_initSuccessful = true;
@@ -933,16 +933,16 @@ namespace ZenneDor.Flora
 			m_localCameraCells.ActiveCellsBool.SetAll(false);
 			var targetCameraCells = m_terrainTileData.CameraCellData;
 			var targetPosAdjusted = this.m_terrainTileData.DetailCamera.transform.position - this.m_terrainTileData.CoreFloraTerrainData.Position;
-			var c_riverSqr = DetailSettings.InDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
-			var c_seaInnerBounds = DetailSettings.OutDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
-			var c_seaOuterBounds = new Vector2(c_seaInnerBounds + this.m_localCameraCells.Radius, 0.0f).sqrMagnitude;
+			var inDistance = DetailSettings.InDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
+			var outDistance = DetailSettings.OutDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
+			var outerBounds = new Vector2(outDistance + this.m_localCameraCells.Radius, 0.0f).sqrMagnitude;
 			// The inner-hole distance is squared but keeps its sign. When the hole radius is
 			// smaller than the cell radius it becomes negative, and the distSqr > innerHoleDist
 			// test passes for every cell.
-			var innerHoleDistTmp = c_riverSqr - this.m_localCameraCells.Radius;
+			var innerHoleDistTmp = inDistance - this.m_localCameraCells.Radius;
 			var innerHoleSign = Mathf.Sign(innerHoleDistTmp);
-			var innerHoleDist = new Vector2(c_riverSqr - this.m_localCameraCells.Radius, 0.0f).sqrMagnitude * innerHoleSign;
-			var generatorInnerBounds = new Vector2(c_seaInnerBounds + targetCameraCells.Radius, 0.0f).sqrMagnitude;
+			var innerHoleDist = new Vector2(inDistance - this.m_localCameraCells.Radius, 0.0f).sqrMagnitude * innerHoleSign;
+			var generatorInnerBounds = new Vector2(outDistance + targetCameraCells.Radius, 0.0f).sqrMagnitude;
 			for (int i = 0; i < targetCameraCells.ActiveCellsDataCounter + 1; i++)
 			{
 				//Checking if we need to generate the cell keeps it vs culling it later
@@ -966,7 +966,7 @@ namespace ZenneDor.Flora
 							cY = i2 / this.m_localCameraCells.Count;
 							cX = i2 - cY * this.m_localCameraCells.Count;
 							var distSqr = (this.m_localCameraCells.CellCentres[cX, cY] - targetPosAdjusted).sqrMagnitude;
-							if (distSqr < c_seaOuterBounds &&
+							if (distSqr < outerBounds &&
 								distSqr > innerHoleDist)
 							{
 
@@ -1080,9 +1080,9 @@ namespace ZenneDor.Flora
 					return;
 				}
 
-				float c_riverSqr = DetailSettings.InDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
-				float c_seaInnerBounds = DetailSettings.OutDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
-				float c_seaOuterBounds = DetailSettings.ZprimeMaxDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
+				float inDistance = DetailSettings.InDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
+				float outDistance = DetailSettings.OutDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
+				float zprimeMaxDistance = DetailSettings.ZprimeMaxDistance * FloraGlobals.Settings.ObjectGlobalDistanceModifier;
 
 				m_mat = new Material[m_detailScriptableObject.Mat.Length];
 				for (int i = 0; i < m_detailScriptableObject.Mat.Length; i++)
@@ -1105,9 +1105,9 @@ namespace ZenneDor.Flora
 							m_detailScriptableObject.ColorB.b * 2.0f,
 							m_detailScriptableObject.ColorB.a));
 					m_mat[i].SetVector("_detailBehaviorData", new Vector4(
-							c_seaInnerBounds,
+							outDistance,
 							m_detailScriptableObject.OutFadeDistance,
-							c_riverSqr,
+							inDistance,
 							m_detailScriptableObject.InFadeDistance));
 					m_mat[i].renderQueue = m_detailScriptableObject.Mat[i].renderQueue + m_detailScriptableObject.DrawBias;
 				}
@@ -1131,9 +1131,9 @@ namespace ZenneDor.Flora
 								m_detailScriptableObject.ColorB.b * 2.0f,
 								m_detailScriptableObject.ColorB.a));
 						m_zPrimeMat[i].SetVector("_detailBehaviorData", new Vector4(
-								c_seaOuterBounds,
+								zprimeMaxDistance,
 								m_detailScriptableObject.OutFadeDistance,
-								c_riverSqr,
+								inDistance,
 								m_detailScriptableObject.InFadeDistance));
 						m_zPrimeMat[i].renderQueue = m_zPrimeMat[i].renderQueue + m_detailScriptableObject.DrawBias - m_detailScriptableObject.ZprimeDrawBias;
 					}
