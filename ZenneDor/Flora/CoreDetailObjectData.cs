@@ -306,7 +306,6 @@ namespace ZenneDor.Flora
 								var randomOffset = m_detailScriptableObject.MaxJitter * randomDistX * 0.5f * UnityEngine.Random.insideUnitCircle;
 								var gx = Mathf.Clamp(X * randomDistX + randomOffset.x, 1e-05f, 0.99999f);
 								var gz = Mathf.Clamp(Y * randomDistX + randomOffset.y, 1e-05f, 0.99999f);
-								float Noise = 1.0f;
 								var mapX = (gx * xDelta + xStart) * (alphaMap.GetLength(0) - 1);
 								var cell_GeneratorX = (int)mapX;
 								var interpX = mapX - cell_GeneratorX;
@@ -317,17 +316,17 @@ namespace ZenneDor.Flora
 								// The alpha value both gates placement and feeds the density
 								// curve. Values below 0.01 are skipped before any random number is
 								// drawn.
-								Noise = BilinearSample(
+								float alpha = BilinearSample(
 									ref alphaMap, interpZ, interpX, cell_GeneratorZ, cell_GeneratorX, layerIndex);
 
-								if (Noise < 0.01)
+								if (alpha < 0.01)
 									continue;
 
 								// Each filter below multiplies density and rejects the point as
 								// soon as it drops under AlphaThreshold. Changing their order changes
 								// which later random draws happen, and so the whole scatter of the
 								// cell.
-								var pDensity = m_detailScriptableObject.ScaleByAlpha.Evaluate(Noise);
+								var pDensity = m_detailScriptableObject.ScaleByAlpha.Evaluate(alpha);
 								var rndDensity = UnityEngine.Random.Range(m_detailScriptableObject.ScaleRangeMin, m_detailScriptableObject.ScaleRangeMax);
 								var density = Mathf.Max(pDensity * rndDensity, 0.0f);
 
@@ -428,7 +427,7 @@ namespace ZenneDor.Flora
 																				 zStart,
 																				 cell_GeneratorZ,
 																				 interpZ,
-																				 Noise,
+																				 alpha,
 																				 wsX,
 																				 wsY,
 																				 ref alphaMap,
@@ -999,19 +998,19 @@ namespace ZenneDor.Flora
 		/// </summary>
 		private CoreDetailObjectData.IndexTable[] BuildIndexTable(int cellsPerSide, int subdivisions)
 		{
-			CoreDetailObjectData.IndexTable[] gameObject = new CoreDetailObjectData.IndexTable[cellsPerSide * cellsPerSide];
+			CoreDetailObjectData.IndexTable[] table = new CoreDetailObjectData.IndexTable[cellsPerSide * cellsPerSide];
 
-			for (int index = 0; index < gameObject.Length; index++)
+			for (int index = 0; index < table.Length; index++)
 			{
-				int base2 = subdivisions * index;
-				gameObject[index].SubIndex = new int[subdivisions];
-				for (int num = 0; num < subdivisions; num++)
+				int firstSubIndex = subdivisions * index;
+				table[index].SubIndex = new int[subdivisions];
+				for (int sub = 0; sub < subdivisions; sub++)
 				{
-					gameObject[index].SubIndex[num] = base2 + num;
+					table[index].SubIndex[sub] = firstSubIndex + sub;
 				}
 			}
 
-			return gameObject;
+			return table;
 		}
 
 		/// <summary>
