@@ -107,7 +107,7 @@ namespace ZenneDor.Flora
              if (null == _calculateFrustumPlanes_Imp)
              {
                  // Reflect
-                 MethodInfo internal_ExtractPlanesMethod = typeof(GeometryUtility).GetMethod("Internal_ExtractPlanes", BindingFlags.Static | BindingFlags.NonPublic, (Binder)null, new Type[] { typeof(Plane[]), typeof(Matrix4x4) }, (ParameterModifier[])null);
+                 MethodInfo internal_ExtractPlanesMethod = typeof(GeometryUtility).GetMethod("Internal_ExtractPlanes", BindingFlags.Static | BindingFlags.NonPublic, null, new Type[] { typeof(Plane[]), typeof(Matrix4x4) }, null);
                  // Both checks throw a plain Exception instead of falling back, so a missing
                  // method stops the caller.
                  if (null == internal_ExtractPlanesMethod) throw new Exception("Failed to reflect internal method. Your Unity version may not contain the presumed named method in GeometryUtility.");

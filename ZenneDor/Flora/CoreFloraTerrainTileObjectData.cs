@@ -118,8 +118,7 @@ namespace ZenneDor.Flora
         /// </summary>
         public bool DistanceTest(float distSqr, Vector3 posA, Vector3 posB)
         {
-	        float num = (posA - posB).sqrMagnitude;
-            return num <= distSqr;
+            return (posA - posB).sqrMagnitude <= distSqr;
         }
 
         public UnityEngine.Terrain UnityTerrain { get => m_unityTerrain; set => m_unityTerrain = value; }

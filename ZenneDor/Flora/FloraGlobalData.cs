@@ -62,7 +62,7 @@ namespace ZenneDor.Flora
             get => m_cameraCellGlobalSubdivisionModifier;
             set
             {
-                if (!(m_cameraCellGlobalSubdivisionModifier == value))
+                if (m_cameraCellGlobalSubdivisionModifier != value)
                     m_changedFlags |= FloraGlobalChangedFlags.CameraCellGlobalSubdivisionModifier;
                 m_cameraCellGlobalSubdivisionModifier = value;
             }
