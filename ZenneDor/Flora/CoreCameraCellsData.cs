@@ -86,7 +86,7 @@ namespace ZenneDor.Flora
                     // Row-major flattening with x as the fast axis. The bitarray, the active list
                     // and CellBounds all share this layout.
                     int index2Dto1D = x + z * cellData.Count;
-                    // Uses the squared distance so it can be compared against MaxDistanceSqr
+                    // Uses the squared distance so it can be compared against MAXDrawDistSqr
                     // without a square root. The same value is stored for sorting and rendering.
                     float distanceToCamera = (cellData.CellCentres[x, z] - camPositionSpace).sqrMagnitude;
                     if (distanceToCamera < pwTerrainData.MAXDrawDistSqr)
