@@ -83,10 +83,9 @@ namespace ZenneDor.Flora
 
 		public void DebugDraw()
 		{
-			var c = this.m_localCameraCells;
 			this.DrawCellData(
-				ref c.ActiveCellsDataCounter,
-				ref c.ActiveCellsData,
+				ref m_localCameraCells.ActiveCellsDataCounter,
+				ref m_localCameraCells.ActiveCellsData,
 				true);
 		}
 
@@ -644,10 +643,9 @@ namespace ZenneDor.Flora
 
 		public void UpdateGPUCells(int overrideIndex)
 		{
-			var c = this.m_localCameraCells;
 			CalculateCellItems(
-				ref c.ActiveCellsDataCounter,
-				ref c.ActiveCellsData,
+				ref m_localCameraCells.ActiveCellsDataCounter,
+				ref m_localCameraCells.ActiveCellsData,
 				overrideIndex);
 		}
 
@@ -1060,10 +1058,9 @@ namespace ZenneDor.Flora
 
 		public void Draw()
 		{
-			var c = this.m_localCameraCells;
 			this.DrawCellData(
-				ref c.ActiveCellsDataCounter,
-				ref c.ActiveCellsData);
+				ref m_localCameraCells.ActiveCellsDataCounter,
+				ref m_localCameraCells.ActiveCellsData);
 		}
 
 		/// <summary>

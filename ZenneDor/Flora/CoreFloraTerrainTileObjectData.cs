@@ -150,8 +150,7 @@ namespace ZenneDor.Flora
                 }
             }
 
-            var trees = terrainData.treeInstances;
-            foreach (TreeInstance tree in trees)
+            foreach (TreeInstance tree in terrainData.treeInstances)
             {
                 // Tree positions are normalized to 0..1 across the terrain, so multiplying by the
                 // cell count gives a cell index. For example, with Sixteen cells x = 0.5 maps to
